@@ -70,6 +70,11 @@ namespace FILEminimizerWordAddIn
 			get { return HostApplication as Word._Application; }
 		}
 
+		private void OnInitialize(object sender, EventArgs e)
+		{
+			((Word.ApplicationEvents4_Event)WordApp).DocumentChange += this.OnChange;
+		}
+
 		private void OnChange()
 		{
 			// The popup is hidden first, so it stays hidden if reading the active document throws.
