@@ -117,13 +117,13 @@ public class AddinTests : IDisposable
     [Theory]
     [InlineData("Word", "report.docx")]
     [InlineData("PowerPoint", "deck.pptx")]
-    public async Task WithoutFILEminimizerExeTheDocumentIsSavedAndClosedAndNothingSent(string host, string name)
+    public async Task WithoutFILEminimizerExeTheDocumentIsSavedAndStaysOpenAndNothingSent(string host, string name)
     {
         File.Delete(ProgramFolder + "FILEminimizer.exe");
         var path = Document(name);
         var run = Task.Run(() => Run(host, path, "--press", "ribbon"));
         Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(10))));
-        Assert.Contains("open: (none)", await run);
+        Assert.Contains("open: " + path, await run);
         AssertSaved(path);
         Assert.False(File.Exists(Received));
     }

@@ -108,7 +108,8 @@ namespace FILEminimizerWordAddIn
 				Object routeDocument = System.Reflection.Missing.Value;
 				// Passing Missing for all three arguments leaves the save prompt and format to
 				// Word's defaults. The save just above means there should be no unsaved changes to
-				// ask about.
+				// ask about. The document stays open when the program is not where fmpath.cfg says.
+				if (!File.Exists(ProgramPath + "FILEminimizer.exe")) return;
 				WordApp.ActiveDocument.Close(ref saveChanges, ref originalFormat, ref routeDocument);
 
 				// The path is only sent once the program has been launched and its receiving

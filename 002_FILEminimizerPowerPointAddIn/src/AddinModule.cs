@@ -110,6 +110,8 @@ using System.Threading;
        PowerPointApp.ActivePresentation.Save();
        string path = PowerPointApp.ActivePresentation.FullName;
 
+       // The presentation stays open when the tool's executable is missing.
+       if (!File.Exists(ProgramPath + "FILEminimizer.exe")) return;
        ((PowerPoint._Presentation)PowerPointApp.ActivePresentation).Close();
 
         // The path is sent only when the tool's executable exists and was launched.
