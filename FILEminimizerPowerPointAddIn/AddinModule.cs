@@ -247,7 +247,7 @@ using System.Threading;
             this.adxRibbonButton1.ImageList = this.imageList1;
             this.adxRibbonButton1.ImageTransparentColor = System.Drawing.Color.White;
             this.adxRibbonButton1.Ribbons = AddinExpress.MSO.ADXRibbons.msrPowerPointPresentation;
-            this.adxRibbonButton1.Size = AddinExpress.MSO.ADXRibbonXControlSize.RibbonControlSizeLarge;
+            this.adxRibbonButton1.Size = AddinExpress.MSO.ADXRibbonXControlSize.Large;
             // 
             // imageList1
             // 

@@ -15,7 +15,7 @@ namespace AddinExpress.MSO
 {
     [Flags] public enum ADXOfficeHostApp { ohaWord = 1, ohaPowerPoint = 4 }
     [Flags] public enum ADXRibbons { msrWordDocument = 1, msrPowerPointPresentation = 2 }
-    public enum ADXRibbonXControlSize { Large = 1, RibbonControlSizeLarge = Large }
+    public enum ADXRibbonXControlSize { Large = 1 }
     public enum ADXMsoBarPosition { msoBarMenuBar = 6 }
     public enum ADXOLItemTypeAction { None, olMailItem }
 
