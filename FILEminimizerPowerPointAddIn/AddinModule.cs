@@ -112,7 +112,7 @@ using System.Threading;
 
        // The presentation stays open when the tool's executable is missing.
        if (!File.Exists(ProgramPath + "FILEminimizer.exe")) return;
-       ((PowerPoint._Presentation)PowerPointApp.ActivePresentation).Close();
+       PowerPointApp.ActivePresentation.Close();
 
         // The path is sent only when the tool's executable exists and was launched.
         if (StartFILEminimizer())
@@ -262,13 +262,13 @@ using System.Threading;
             this.adxCommandBar1.Controls.Add(this.adxCommandBarPopup1);
             this.adxCommandBar1.Left = 152;
             this.adxCommandBar1.Position = AddinExpress.MSO.ADXMsoBarPosition.msoBarMenuBar;
-            this.adxCommandBar1.SupportedApps = ((AddinExpress.MSO.ADXOfficeHostApp)(AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint));
+            this.adxCommandBar1.SupportedApps = AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint;
             this.adxCommandBar1.Top = 56;
             this.adxCommandBar1.UpdateCounter = 7;
             // 
             // adxCommandBarPopup1
             // 
-            this.adxCommandBarPopup1.AfterID = ((short)(748));
+            this.adxCommandBarPopup1.AfterID = 748;
             resources.ApplyResources(this.adxCommandBarPopup1, "adxCommandBarPopup1");
             this.adxCommandBarPopup1.Controls.Add(this.adxCommandBarButton1);
             this.adxCommandBarPopup1.ControlTag = "f8841c1f-0338-4556-bfc9-5b79e1e93bbf";
@@ -292,7 +292,7 @@ using System.Threading;
             // 
             resources.ApplyResources(this, "$this");
             this.RegisterForAllUsers=true;
-            this.SupportedApps = ((AddinExpress.MSO.ADXOfficeHostApp)(AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint));
+            this.SupportedApps = AddinExpress.MSO.ADXOfficeHostApp.ohaPowerPoint;
 
         }
         
