@@ -86,7 +86,7 @@ using System.Threading;
                 adxRibbonButton1.OnClick += new ADXRibbonOnAction_EventHandler(OnClick);
                 this.adxCommandBarButton1.Click += new ADXClick_EventHandler(OnCommandBarClick);
 	  }
-      catch(Exception ex)
+      catch(Exception)
        {}
 
     }
@@ -125,16 +125,14 @@ using System.Threading;
     static int SendData(COPYDATASTRUCT cpd)
     {
         // Get the target window Handle
-        IntPtr hWnd = new System.IntPtr(0);
         // The target is found by window title alone, since the class name is null.
-        hWnd = FindWindow(null, "TDGPPTCopyDataForm");
+        IntPtr hWnd = FindWindow(null, "TDGPPTCopyDataForm");
         // A value of -1 means no receiving window was found.
         if (hWnd.Equals(IntPtr.Zero))
             return -1;
 
         // Call to sendMessage to the UIWindow
-        int result = SendMessage(hWnd, WM_COPYDATA, 0, ref cpd);
-        return result;
+        return SendMessage(hWnd, WM_COPYDATA, 0, ref cpd);
     }
 
     /// <summary>
@@ -181,7 +179,7 @@ using System.Threading;
       mystr.cbData = count;           //指定lpData内存区域的字节数
       mystr.dwData = IntPtr.Zero;     //可以是任意值
       mystr.lpData = iptr;           //发送给目标窗口所在进程的数据
-      int result = SendData(mystr);
+      SendData(mystr);
       Marshal.FreeCoTaskMem(iptr);
 
         return 0;

@@ -182,11 +182,9 @@ namespace FILEminimizerWordAddIn
 		private static int SendData(COPYDATASTRUCT cpd)
 		{
 
-			int result;
-			IntPtr rcvHWND = new System.IntPtr(0);
 			// The receiver is located by window title alone, with no class name. The first window
 			// carrying that title gets the data.
-			rcvHWND = FindWindow(null, "TDGPPTCopyDataForm");
+			IntPtr rcvHWND = FindWindow(null, "TDGPPTCopyDataForm");
 
 			if (rcvHWND.Equals(System.IntPtr.Zero))
 			{
@@ -194,14 +192,12 @@ namespace FILEminimizerWordAddIn
 				return -1;
 			}
 
-			result = SendMessage(
+			return SendMessage(
 				rcvHWND, //message recipient's window
 				WM_COPYDATA, //WM_COPYDATA message
 				0, //parameter not used
 				ref cpd //the COPYDATASTRUCT variable
 				);
-
-			return result;
 		}
 
 		private byte[] StrToByteArray(string str)
@@ -218,8 +214,7 @@ namespace FILEminimizerWordAddIn
 			}
 			else
 			{
-				System.Text.Encoding enc;
-				enc = System.Text.Encoding.Default;
+				System.Text.Encoding enc = System.Text.Encoding.Default;
 				return enc.GetBytes(str);
 			}
 
@@ -242,7 +237,7 @@ namespace FILEminimizerWordAddIn
 			// The byte count is the encoded length, not the string length. No terminating zero is
 			// added, so the receiver must rely on cbData.
 			cpd.cbData = len;
-			cpd.dwData = new System.IntPtr(0);
+			cpd.dwData = System.IntPtr.Zero;
 			cpd.lpData = ptrB;
 
 			SendData(cpd);
@@ -262,16 +257,12 @@ namespace FILEminimizerWordAddIn
 			// its default state.
 			ShellExecute(System.IntPtr.Zero, "open", CommandLine, "/SHELL", null, ShowCommands.SW_SHOWDEFAULT);
 
-			bool found;
-
 			do
 			{
 				System.Threading.Thread.Sleep(200);
 				// Polls every 200 ms until a window with this title exists. The send that follows
 				// needs that window to be present.
-				found = FindWindow(null, "TDGPPTCopyDataForm") == System.IntPtr.Zero;
-
-			} while (found);
+			} while (FindWindow(null, "TDGPPTCopyDataForm") == System.IntPtr.Zero);
 
 			return true;
 		}
