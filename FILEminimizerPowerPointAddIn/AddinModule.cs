@@ -148,13 +148,13 @@ using System.Threading;
         if (System.IO.File.Exists(ProgramPath + "encoding.txt"))
         {
             encoding = System.IO.File.ReadAllText(ProgramPath + "encoding.txt");
-            Encoding Encoder = Encoding.GetEncoding(encoding.Trim());
-            return Encoder.GetBytes(str);
+            Encoding enc = Encoding.GetEncoding(encoding.Trim());
+            return enc.GetBytes(str);
         }
         else
         {
-            Encoding Encoder = Encoding.Default;
-            return Encoder.GetBytes(str);
+            Encoding enc = Encoding.Default;
+            return enc.GetBytes(str);
         }
     }
 
@@ -173,13 +173,13 @@ using System.Threading;
       IntPtr iptr = Marshal.AllocCoTaskMem(count);
       Marshal.Copy(SendBytes, 0, iptr, count);
 
-      COPYDATASTRUCT mystr = new COPYDATASTRUCT();
+      COPYDATASTRUCT cpd = new COPYDATASTRUCT();
       // No terminator is appended, so the receiver has to rely on cbData for the length. For
       // example, a 20-character path in a single-byte encoding gives 20.
-      mystr.cbData = count;           //指定lpData内存区域的字节数
-      mystr.dwData = IntPtr.Zero;     //可以是任意值
-      mystr.lpData = iptr;           //发送给目标窗口所在进程的数据
-      SendData(mystr);
+      cpd.cbData = count;           //指定lpData内存区域的字节数
+      cpd.dwData = IntPtr.Zero;     //可以是任意值
+      cpd.lpData = iptr;           //发送给目标窗口所在进程的数据
+      SendData(cpd);
       Marshal.FreeCoTaskMem(iptr);
 
         return 0;

@@ -247,15 +247,15 @@ namespace FILEminimizerWordAddIn
 
 		public bool StartFILEminimizer()
 		{
-			string CommandLine = ProgramPath + "FILEminimizer.exe";
+			string exeFilePath = ProgramPath + "FILEminimizer.exe";
 
-			if (!File.Exists(CommandLine))
+			if (!File.Exists(exeFilePath))
 			{
 				return false;
 			}
 			// /SHELL is passed as the program's command-line argument. The window is shown with
 			// its default state.
-			ShellExecute(System.IntPtr.Zero, "open", CommandLine, "/SHELL", null, ShowCommands.SW_SHOWDEFAULT);
+			ShellExecute(System.IntPtr.Zero, "open", exeFilePath, "/SHELL", null, ShowCommands.SW_SHOWDEFAULT);
 
 			do
 			{
