@@ -286,7 +286,7 @@ using System.Threading;
             this.imageList2.TransparentColor = System.Drawing.Color.Transparent;
             this.imageList2.Images.SetKeyName(0, "mainicon.ico");
             // 
-            // config:FullClassName
+            // AddinModule
             // 
             resources.ApplyResources(this, "$this");
             this.RegisterForAllUsers=true;
